@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using CORE;
 using CORE.Interfaces;
 using CORE.Support;
 using CORE.Synchronizing;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using CORE;
 using CORE.Encryption;
 using CORE.Support;
 using CORE.Synchronizing;
