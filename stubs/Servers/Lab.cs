@@ -51,7 +51,6 @@ namespace StarLimsServer
         private readonly string _user;
         private readonly Dictionary<string, Record> _records = new Dictionary<string, Record>(StringComparer.OrdinalIgnoreCase);
         private readonly DataTable _syncTable = new DataTable("SyncRecords");
-        private readonly List<string> _labMessages = new List<string>();
         private long _stamp;
 
         public Lab(string user)
@@ -73,7 +72,7 @@ namespace StarLimsServer
                 case "ModifyRecords": return Save(first, Read(Convert.ToString(parameters[1])), false);
                 case "SubmitSample": return Save("TestOrder", Read(first), true);
                 case "InformLabPersonal":
-                    _labMessages.Add(first);
+                    Console.WriteLine("Lab personal informed: " + first);
                     return true;
                 case "GetSyncRecords":
                     var pending = _syncTable.Clone();
@@ -147,6 +146,7 @@ namespace StarLimsServer
             _records[repo + "|" + key] = new Record { Repo = repo, Data = data, Stamp = ++_stamp };
             Tables.TryGetValue(repo, out var table);
             _syncTable.Rows.Add(_stamp, isSample ? (string)data["folderNo"] : key, isSample ? "FOLDERS" : table ?? repo, "New");
+            Console.WriteLine($"{repo} {key} saved.");
             return new object[] { true, $"{repo} {key} saved." };
         }
 
