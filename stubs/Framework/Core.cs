@@ -82,16 +82,12 @@ namespace CORE.Synchronizing
     }
 
     /// <summary>
-    /// What the host tells the lab about one synchronizing step; the request, response and journal
-    /// are left out of what is sent.
+    /// What the host tells the lab about one synchronizing step; the journal is left out of what is
+    /// sent.
     /// </summary>
     public class SynchronizeProcessInfo
     {
         public string Message { get; set; }
-
-        public object RequestObject { get; set; }
-
-        public object ResponseObject { get; set; }
 
         public JournalRecord CurrentJournal { get; set; }
     }
