@@ -38,8 +38,11 @@ namespace Norneno.SyncSide.Tests
             Start(isExternal: true);
             Settings.Node = "NoSuchNode";
             var access = new Poller();
-            access.ModifyRecords("Patient", new Dictionary<string, object> { { "key", "P-8" } }, new Dictionary<string, object> { { "key", "P-8" } });
-            access.ModifyRecords("Patient", new Dictionary<string, object> { { "key", "P-9" } }, new Dictionary<string, object> { { "key", "P-9" } });
+            foreach (var key in new[] { "P-8", "P-9" })
+            {
+                var patient = new Dictionary<string, object> { { "key", key } };
+                access.ModifyRecords("Patient", patient, patient);
+            }
 
             access.Poll();
 
