@@ -104,7 +104,7 @@ namespace StarLimsServer
             {
                 var model = Read(first);
                 repo = repo ?? Tables.FirstOrDefault(t => t.Value == (string)model["tableName"]).Key ?? (string)model["tableName"];
-                var hotStamp = model["hotStamp"]?.Type == JTokenType.Null ? 0 : (long?)model["hotStamp"] ?? 0;
+                var hotStamp = (long?)model["hotStamp"] ?? 0;
                 records = Find(repo).Where(r => r.Stamp >= hotStamp);
                 parameters = new object[] { (int?)model["page"] ?? 1 };
             }
