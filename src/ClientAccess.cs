@@ -440,10 +440,10 @@ namespace Norneno.SyncSide
                     journal.Priority = 900;
                     journal.ItemKey = fullModel["key"].ToString();
                     journal.ItemLocation = repoName;
-                    // The "hh" part is a 12-hour clock with no AM/PM marker, so names made twelve
-                    // hours apart share a prefix; the GUID keeps each name unique. Example: 1:05
-                    // PM UTC on the 2nd of March gives "202403020105-...".
-                    var journalFileName = DateTime.UtcNow.ToString("yyyyMMddhhmm") + "-" + Guid.NewGuid().ToString() +
+                    // The "HH" part is a 24-hour clock, so the names sort in time order; the GUID
+                    // keeps each name unique. Example: 1:05 PM UTC on the 2nd of March gives
+                    // "202403021305-...".
+                    var journalFileName = DateTime.UtcNow.ToString("yyyyMMddHHmm") + "-" + Guid.NewGuid().ToString() +
                                           "." + repoName +
                                           "." + journal.CoreKey + ".ETOR";
                     var filePath = Path.Combine(Common.OutboxLocation, journalFileName);
@@ -461,9 +461,8 @@ namespace Norneno.SyncSide
             }
             catch (Exception ex)
             {
-                // If fullModel has no "key" entry, this line throws again inside the catch and the
-                // exception leaves the method.
-                string message = "Failed to create a journal for this order: " + fullModel["key"].ToString() + "\n" +
+                string message = "Failed to create a journal for this order: " +
+                                 (fullModel.ContainsKey("key") ? fullModel["key"] : "") + "\n" +
                                  "Error: " + ex.Message +
                                  "\nStack: ClientAccess.ModifyRecords" +
                                  "\nBigStack: " + ex.StackTrace;
@@ -494,7 +493,7 @@ namespace Norneno.SyncSide
             journal.Priority = 900;
             journal.ItemKey = fullOrder["key"].ToString();
             journal.ItemLocation = "TestOrder";
-            var journalFileName = DateTime.UtcNow.ToString("yyyyMMddhhmm") + "-" + Guid.NewGuid().ToString() + ".TestOrder." +
+            var journalFileName = DateTime.UtcNow.ToString("yyyyMMddHHmm") + "-" + Guid.NewGuid().ToString() + ".TestOrder." +
                                   journal.CoreKey + ".ETOR";
             var filePath = Path.Combine(Common.OutboxLocation, journalFileName);
             var jsonText = JSON.Serialize(journal);

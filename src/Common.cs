@@ -111,7 +111,7 @@ namespace Norneno.SyncSide
 
         /// <summary>
         /// If the file is missing, default settings are written to disk so there is a file to edit.
-        /// This reads from the base directory, while SaveSettings writes under AppPath.
+        /// This reads from the base directory, where SaveSettings writes too.
         /// </summary>
         private static AppSettings LoadSettings()
         {
@@ -133,7 +133,8 @@ namespace Norneno.SyncSide
 
         public static void SaveSettings()
         {
-            var filePath = System.IO.Path.Combine(AppPath, SettingsFileName);
+            var filePath = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory,
+                SettingsFileName);
             JSON.DumpToFile(filePath, Settings);
         }
     }

@@ -18,10 +18,9 @@ namespace Norneno.SyncSide.Tests
             Assert.True(File.Exists(file));
 
             Common.Settings.Node = "Saved";
-            // Under Mono AppPath keeps its "file:" prefix, a folder below the working folder.
-            Directory.CreateDirectory(Common.AppPath);
             Common.SaveSettings();
-            Assert.Contains("\"Saved\"", File.ReadAllText(Path.Combine(Common.AppPath, "Norneno.Settings.Json")));
+            typeof(Common).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Assert.Equal("Saved", Common.Settings.Node);
         }
 
         [Fact]
