@@ -12,14 +12,15 @@ namespace Norneno.SyncSide.Tests
         {
             var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Norneno.Settings.Json");
             File.Delete(file);
-            typeof(Common).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            var cachedSettings = typeof(Common).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Static);
+            cachedSettings.SetValue(null, null);
 
             Assert.False(Common.Settings.IsExternal);
             Assert.True(File.Exists(file));
 
             Common.Settings.Node = "Saved";
             Common.SaveSettings();
-            typeof(Common).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            cachedSettings.SetValue(null, null);
             Assert.Equal("Saved", Common.Settings.Node);
         }
 
