@@ -372,24 +372,24 @@ namespace Norneno.SyncSide
         {
             if (IsExternal)
             {
-                var table1 = new DataTable();
-                table1.Columns.Add("Display");
-                table1.Columns.Add("Category");
-                table1.Columns.Add("Sorter");
-                table1.Columns.Add("Code");
-                table1.Columns.Add("Key");
-                table1.AcceptChanges();
+                var unknownTable = new DataTable();
+                unknownTable.Columns.Add("Display");
+                unknownTable.Columns.Add("Category");
+                unknownTable.Columns.Add("Sorter");
+                unknownTable.Columns.Add("Code");
+                unknownTable.Columns.Add("Key");
+                unknownTable.AcceptChanges();
 
-                var row1 = table1.NewRow();
-                row1["Display"] = "Unknown";
-                row1["Category"] = "Unknown";
-                row1["Sorter"] = 0;
-                row1["Code"] = "Unknown";
-                row1["Key"] = Guid.NewGuid().ToString();
+                var unknownRow = unknownTable.NewRow();
+                unknownRow["Display"] = "Unknown";
+                unknownRow["Category"] = "Unknown";
+                unknownRow["Sorter"] = 0;
+                unknownRow["Code"] = "Unknown";
+                unknownRow["Key"] = Guid.NewGuid().ToString();
 
-                table1.Rows.Add(row1);
+                unknownTable.Rows.Add(unknownRow);
 
-                return table1;
+                return unknownTable;
             }
 
             var table = StarLims.GetDataTableScript("GetStaticDataFor", new List<object> { category });
@@ -548,23 +548,23 @@ namespace Norneno.SyncSide
                 var response = moveIT.IsOnline(false);
                 if (!response.IsGood)
                 {
-                    // On the first failed check, LastNotifidied is set 40 minutes back so the
+                    // On the first failed check, LastNotified is set 40 minutes back so the
                     // alert just below fires at once.
                     if (OfflineStart == DateTime.MinValue)
                     {
                         OfflineStart = DateTime.Now;
-                        LastNotifidied = DateTime.Now.AddMinutes(-40);
+                        LastNotified = DateTime.Now.AddMinutes(-40);
                     }
                     
                     // While the server stays offline, alerts repeat about every hour: the stamp is
                     // pushed 30 minutes ahead, then checked against a further 30.
-                    if (LastNotifidied.AddMinutes(30) < DateTime.Now)
+                    if (LastNotified.AddMinutes(30) < DateTime.Now)
                     {
                         var message = "MoveIT filesystem is offline!  LimsConnect could not get a connection.\n" +
                                       "Offline Start: " + OfflineStart.ToString();
                         Common.Logger.LogError(message);
                         InformLabPersonal(message);
-                        LastNotifidied = DateTime.Now.AddMinutes(30);
+                        LastNotified = DateTime.Now.AddMinutes(30);
                     }
 
                     // The finally block still runs on this early return, so the logout always
@@ -583,7 +583,7 @@ namespace Norneno.SyncSide
                     // Clearing both stamps means the next outage starts its own count and alerts
                     // again right away.
                     OfflineStart = DateTime.MinValue;
-                    LastNotifidied = DateTime.MinValue;
+                    LastNotified = DateTime.MinValue;
                     InformLabPersonal(message);
                 }
 
@@ -606,7 +606,7 @@ namespace Norneno.SyncSide
         }
 
         private DateTime OfflineStart;
-        private DateTime LastNotifidied;
+        private DateTime LastNotified;
         private Timer _pollTimer;
 
         private void SetupTimer()

@@ -77,10 +77,10 @@ namespace Norneno.SyncSide
             var result = RunScript("GetNextHotStamp", null);
             //Deserialize the result of the run script.
             var dataSet = ConvertXMLToDataSet(result.ToString());
-            var GDDGDDTable = dataSet.Tables[0];
+            var table = dataSet.Tables[0];
             // Returns the first cell of the first table. This throws if the reply holds no table
             // or no row.
-            return GDDGDDTable.Rows[0][0];
+            return table.Rows[0][0];
         }
 
         /// <summary>
@@ -363,8 +363,8 @@ namespace Norneno.SyncSide
             var result = RunScript("GetUserInfo", new object[] { userName });
             //Deserialize the result of the run script.
             var dataSet = ConvertXMLToDataSet(result.ToString());
-            var GDDGDDTable = dataSet.Tables[0];
-            return GDDGDDTable;
+            var table = dataSet.Tables[0];
+            return table;
         }
 
         /// <summary>
@@ -490,8 +490,8 @@ namespace Norneno.SyncSide
             }
             //Deserialize the result of the run script.
             var dataSet = ConvertXMLToDataSet(result.ToString());
-            var GDDGDDTable = dataSet.Tables[0];
-            return GDDGDDTable;
+            var table = dataSet.Tables[0];
+            return table;
         }
 
         /// <summary>
