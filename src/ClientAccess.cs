@@ -359,8 +359,7 @@ namespace Norneno.SyncSide
             if (IsExternal)
                 return null;
 
-            var serviceKey = this.StarLims.GetReport(starDoc);
-            return serviceKey;
+            return StarLims.GetReport(starDoc);
         }
 
 

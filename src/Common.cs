@@ -38,7 +38,7 @@ namespace Norneno.SyncSide
                 // The first call to this getter builds ClientAccess, and that constructor also
                 // starts polling.
                 if (_clientAccess == null)
-                    _clientAccess = new ClientAccess() as PnP.SyncSide.IClientAccess;
+                    _clientAccess = new ClientAccess();
                 return _clientAccess;
             }
         }

@@ -288,7 +288,7 @@ namespace Norneno.SyncSide
                 else
                 {
                     journal.RepoName = "TestOrder";
-                    journal.ItemKey = Convert.ToString(uniqueId);
+                    journal.ItemKey = uniqueId;
                     journal.ItemLocation = "CENTRALRECEIVING";
                 }
             }
@@ -302,7 +302,7 @@ namespace Norneno.SyncSide
                 else
                 {
                     journal.RepoName = "TestOrder";
-                    journal.ItemKey = Convert.ToString(uniqueId);
+                    journal.ItemKey = uniqueId;
                     journal.ItemLocation = "CENTRALRECEIVING";
                 }
             }
@@ -363,8 +363,7 @@ namespace Norneno.SyncSide
             var result = RunScript("GetUserInfo", new object[] { userName });
             //Deserialize the result of the run script.
             var dataSet = ConvertXMLToDataSet(result.ToString());
-            var table = dataSet.Tables[0];
-            return table;
+            return dataSet.Tables[0];
         }
 
         /// <summary>
@@ -475,7 +474,6 @@ namespace Norneno.SyncSide
         {
 
             //These are the parameters that we will pass.
-            var values = new List<object>();
             if (@params == null)
                 @params = new List<object>();
 
@@ -490,8 +488,7 @@ namespace Norneno.SyncSide
             }
             //Deserialize the result of the run script.
             var dataSet = ConvertXMLToDataSet(result.ToString());
-            var table = dataSet.Tables[0];
-            return table;
+            return dataSet.Tables[0];
         }
 
         /// <summary>
@@ -602,7 +599,7 @@ namespace Norneno.SyncSide
                 // A resource that is not found ends up here, wrapped with the textID it was
                 // looking for.
                 throw new Exception(
-                    $"Error Occured in <{"Garnonor.SyncSide"}.GetResourceText> " +
+                    "Error Occured in <Garnonor.SyncSide.GetResourceText> " +
                     $" - trying to locate the resource ({textID})  :::{ex.ToString()}");
             }
         }
@@ -625,7 +622,7 @@ namespace Norneno.SyncSide
                     if (match.Value.Contains("___"))
                     {
                         var alias = match.Value.Replace("[", "").Replace("]", "");
-                        var newText = $"{"field"}{index++}";
+                        var newText = $"field{index++}";
 
                         if (!aliases.ContainsValue(alias.ToLower()))
                         {
@@ -640,14 +637,13 @@ namespace Norneno.SyncSide
 
         public DataSet ConvertXMLToDataSet(string xmlData)
         {
-            var stream = xmlData;
             StringReader theReader = null;
             XmlTextReader reader = null;
             DataSet result = new DataSet();
 
             // The DataSet schema is inferred from the XML. An empty string fails to parse and
             // throws.
-            using (theReader = new StringReader(stream))
+            using (theReader = new StringReader(xmlData))
             {
                 reader = new XmlTextReader(theReader);
                 result.ReadXml(reader);
