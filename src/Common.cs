@@ -110,13 +110,17 @@ namespace Norneno.SyncSide
         }
 
         /// <summary>
+        /// The settings file beside the executable, which LoadSettings reads and SaveSettings writes.
+        /// </summary>
+        private static string SettingsFilePath =>
+            System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, SettingsFileName);
+
+        /// <summary>
         /// If the file is missing, default settings are written to disk so there is a file to edit.
-        /// This reads from the base directory, where SaveSettings writes too.
         /// </summary>
         private static AppSettings LoadSettings()
         {
-            var filePath = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory,
-                SettingsFileName);
+            var filePath = SettingsFilePath;
 
             var settings = new AppSettings();
             if (System.IO.File.Exists(filePath))
@@ -133,9 +137,7 @@ namespace Norneno.SyncSide
 
         public static void SaveSettings()
         {
-            var filePath = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory,
-                SettingsFileName);
-            JSON.DumpToFile(filePath, Settings);
+            JSON.DumpToFile(SettingsFilePath, Settings);
         }
     }
 }
